@@ -1195,7 +1195,7 @@ namespace StaffAppWebService
 
                 myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_SendStudentBulkSMS]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
-                                                ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID,
+                                                ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassIDs,
                                                 ObjRequest.SMSMessage, ObjRequest.SMSDateTime, 7); // Student Portal APPSRNO - 7
 
                 CommonFunctions ObjCommon = new CommonFunctions();
