@@ -1,14 +1,16 @@
 #!/usr/bin/env bash
 # ./run.sh build | start | test
 #   build: installs the Debian packages when missing and builds the web service into src/bin/.
-#   start: builds, then serves http://127.0.0.1:8080/WebService.asmx until stopped (Ctrl-C).
+#   start: builds, loads stubs/staffapp.sql afresh into MariaDB, starts the SQL Server stand-in of stubs/,
+#          then serves http://127.0.0.1:8080/WebService.asmx until stopped (Ctrl-C).
 #   test:  builds, starts what the tests need, runs them, and stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
 packages=(mono-fastcgi-server4 nginx-light libmono-system-web-services4.0-cil libmono-system-web-extensions4.0-cil
-          libmono-system-data4.0-cil libmono-system-drawing4.0-cil libgdiplus)
+          libmono-system-data4.0-cil libmono-system-drawing4.0-cil libgdiplus mariadb-server)
 started=()
+started_mariadb=
 
 build() {
     local missing=()
@@ -20,6 +22,7 @@ build() {
         DEBIAN_FRONTEND=noninteractive apt-get install -y -q "${missing[@]}"
     fi
     dotnet build -nologo -v q src/StaffAppWebService.csproj
+    dotnet build -nologo -v q stubs/SqlServerStandIn.csproj
 }
 
 stop() {
@@ -27,11 +30,30 @@ stop() {
         kill "$pid" 2>/dev/null || true
     done
     wait 2>/dev/null || true
+    if [ -n "$started_mariadb" ]; then service mariadb stop; fi
+}
+
+# Waits until something listens on 127.0.0.1:$1.
+await_port() {
+    for _ in $(seq 60); do
+        (echo >/dev/tcp/127.0.0.1/"$1") 2>/dev/null && return 0
+        sleep 1
+    done
+    echo "nothing listens on port $1; see .run/" >&2
+    return 1
 }
 
 serve() {
     trap stop EXIT
     mkdir -p .run
+    if ! mariadb-admin ping >/dev/null 2>&1; then
+        service mariadb start
+        started_mariadb=1
+    fi
+    mariadb <stubs/staffapp.sql
+    dotnet stubs/bin/Debug/net10.0/SqlServerStandIn.dll >.run/standin.log 2>&1 &
+    started+=($!)
+    await_port 1433
     fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >.run/fastcgi.log 2>&1 &
     started+=($!)
     nginx -p "$root/" -c "$root/host/nginx.conf" -g 'daemon off;' &
