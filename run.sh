@@ -69,6 +69,6 @@ serve() {
 case "${1:-}" in
     build) build ;;
     start) build; serve; echo "serving http://127.0.0.1:8080/WebService.asmx"; wait ;;
-    test) build; serve ;;
+    test) build; serve; dotnet test tests/StaffAppWebService.Tests.csproj ;;
     *) echo "usage: $0 build|start|test" >&2; exit 2 ;;
 esac
