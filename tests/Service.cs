@@ -59,13 +59,17 @@ static class Service
         return JsonNode.Parse(result.Value)!;
     }
 
-    /// <summary>The newest message that waits in the outbox for that mobile number.</summary>
-    public static string LastSms(string mobileNo)
+    /// <summary>The messages that wait in the outbox for that mobile number, oldest first.</summary>
+    public static List<string> Sms(string mobileNo)
     {
         using var connection = new MySqlConnection("Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=staffapp;Password=staffapp;Database=staffapp");
         connection.Open();
-        using var command = new MySqlCommand("SELECT Message FROM SMSOutbox WHERE MobileNo = @mobileNo ORDER BY SMSID DESC LIMIT 1", connection);
+        using var command = new MySqlCommand("SELECT Message FROM SMSOutbox WHERE MobileNo = @mobileNo ORDER BY SMSID", connection);
         command.Parameters.AddWithValue("@mobileNo", mobileNo);
-        return (string)command.ExecuteScalar()!;
+        using var reader = command.ExecuteReader();
+        var messages = new List<string>();
+        while (reader.Read())
+            messages.Add(reader.GetString(0));
+        return messages;
     }
 }

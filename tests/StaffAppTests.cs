@@ -16,17 +16,33 @@ public class StaffAppTests
 
     static void AssertError(JsonNode answer) => Assert.Equal("Error", Text(answer["ResponseMsg"]));
 
-    static string Otp(string mobileNo) => Regex.Match(LastSms(mobileNo), @"^Your OTP is (\d{6})$").Groups[1].Value;
+    static string Otp(string mobileNo) => Regex.Match(Sms(mobileNo)[^1], @"^Your OTP is (\d{6})$").Groups[1].Value;
+
+    /// <summary>An uncompressed 24-bit bitmap, large enough to reach the database in several TDS packets.</summary>
+    static string Bitmap(int width, int height)
+    {
+        int size = 54 + (width * 3 + 3) / 4 * 4 * height;
+        var bitmap = new byte[size];
+        "BM"u8.CopyTo(bitmap);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(2), size);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(10), 54);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(14), 40);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(18), width);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(22), height);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(26), (short)1);
+        BitConverter.TryWriteBytes(bitmap.AsSpan(28), (short)24);
+        return Convert.ToBase64String(bitmap);
+    }
 
     [Fact]
     public void SendOTP_and_ReSendOTP_each_queue_a_new_OTP_by_SMS()
     {
         var arjun = Staff("9876500005", "new5", "IMEI-NEW-5");
         Assert.Equal("9876500005", Text(Call("SendOTPForRegistration", arjun)["ReturnMobileNo"]));
-        string first = Otp("9876500005");
         Assert.Equal("9876500005", Text(Call("ReSendOTPForRegistration", arjun)["ReturnMobileNo"]));
-        Assert.Matches(@"^\d{6}$", first);
-        Assert.Matches(@"^\d{6}$", Otp("9876500005"));
+        Assert.Collection(Sms("9876500005"),
+            first => Assert.Matches(@"^Your OTP is \d{6}$", first),
+            second => Assert.Matches(@"^Your OTP is \d{6}$", second));
     }
 
     [Fact]
@@ -92,9 +108,8 @@ public class StaffAppTests
     {
         var rahul = Staff("9876500007", "pass7", "IMEI-AA-7");
         Assert.Equal("", Text(Call("GetStaffProfile", rahul)["staffimagename"]));
-        string png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
 
-        var updated = Call("UpdateStaffProfilePic", rahul, ("base64String", png));
+        var updated = Call("UpdateStaffProfilePic", rahul, ("base64String", Bitmap(48, 48)));
         Assert.Equal("9876500007", Text(updated["ReturnMobileNo"]));
         var profile = Call("GetStaffProfile", rahul);
         Assert.Equal("Rahul Verma", Text(profile["staffname"]));
@@ -115,7 +130,7 @@ public class StaffAppTests
     {
         AssertError(Call("GetPassword", Staff("9876500008", "", "IMEI-OTHER")));
         Assert.Equal("9876500008", Text(Call("GetPassword", Staff("9876500008", "", "IMEI-AA-8"))["ReturnMobileNo"]));
-        Assert.Equal("Your password is pass8", LastSms("9876500008"));
+        Assert.Equal(["Your password is pass8"], Sms("9876500008"));
     }
 
     [Fact]
@@ -183,11 +198,16 @@ public class StaffAppTests
     }
 
     [Fact]
-    public void Class_timetable_and_a_days_periods_come_under_Periods()
+    public void Class_timetable_comes_under_Periods()
     {
         var week = Call("GetClassWiseTimeTable", Asha, ("ClassID", "1"))["Periods"]!.AsArray();
         Assert.Equal(15, week.Count);
+        Assert.All(week, p => Assert.Equal("1", Text(p!["classid"])));
+    }
 
+    [Fact]
+    public void A_days_class_periods_come_under_Periods()
+    {
         var monday = Call("GetClassPeriods", Asha, ("ClassID", "1"), ("DayName", "Monday"))["Periods"]!.AsArray();
         Assert.Equal(["1", "2", "3"], monday.Select(p => Text(p!["periodno"])));
         Assert.All(monday, p => Assert.Equal("Monday", Text(p!["dayname"])));
@@ -226,7 +246,7 @@ public class StaffAppTests
         var sanjay = Staff("9876500011", "pass11", "IMEI-AA-11");
         var sent = Call("SendBulkSMS", sanjay, ("ClassIDs", "1,2"), ("SMSMessage", "Holiday on Friday"), ("SMSDateTime", "2026-12-14 10:30"));
         Assert.Equal("6", Text(sent["smscount"]));
-        Assert.Equal("Holiday on Friday", LastSms("9812300006"));
+        Assert.Equal(["Holiday on Friday"], Sms("9812300006"));
 
         var summary = Call("GetBulkSMSSummary", sanjay)["SMSMessages"]!.AsArray().Single()!;
         Assert.Equal("Holiday on Friday", Text(summary["smsmessage"]));
