@@ -48,7 +48,7 @@ void Serve(TcpClient client)
                     Call(answer, name, values);
                     break;
                 case 0x01: // SQL batch "EXEC name" (a call with no values)
-                    var text = Encoding.Unicode.GetString(message, BitConverter.ToInt32(message), message.Length - BitConverter.ToInt32(message));
+                    var text = Encoding.Unicode.GetString(message.AsSpan(BitConverter.ToInt32(message))); // after ALL_HEADERS
                     Call(answer, ProcedureName(text), []);
                     break;
                 default:
