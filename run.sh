@@ -33,13 +33,15 @@ stop() {
     if [ -n "$started_mariadb" ]; then service mariadb stop; fi
 }
 
-# Waits until something listens on 127.0.0.1:$1.
-await_port() {
+# Runs a command once a second, for up to a minute, until it succeeds.
+await() {
+    local what=$1
+    shift
     for _ in $(seq 60); do
-        (echo >/dev/tcp/127.0.0.1/"$1") 2>/dev/null && return 0
+        "$@" >/dev/null 2>&1 && return 0
         sleep 1
     done
-    echo "nothing listens on port $1; see .run/" >&2
+    echo "$what did not start; see .run/" >&2
     return 1
 }
 
@@ -53,17 +55,12 @@ serve() {
     mariadb <stubs/staffapp.sql
     dotnet stubs/bin/Debug/net10.0/SqlServerStandIn.dll >.run/standin.log 2>&1 &
     started+=($!)
-    await_port 1433
+    await "the SQL Server stand-in" bash -c 'echo >/dev/tcp/127.0.0.1/1433'
     fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >.run/fastcgi.log 2>&1 &
     started+=($!)
     nginx -p "$root/" -c "$root/host/nginx.conf" -g 'daemon off;' &
     started+=($!)
-    for _ in $(seq 60); do
-        curl -sf -o /dev/null http://127.0.0.1:8080/WebService.asmx && return 0
-        sleep 1
-    done
-    echo "the web service did not start; see .run/" >&2
-    return 1
+    await "the web service" curl -sf http://127.0.0.1:8080/WebService.asmx
 }
 
 case "${1:-}" in
