@@ -395,7 +395,7 @@ namespace StaffAppWebService
             try
             {
                 string ReturnVal = string.Empty;
-                string imageString = ObjRequest.MobileNo + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+                string imageString = Path.GetFileName(ObjRequest.MobileNo + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                 Image image;
 
                 try
