@@ -406,6 +406,7 @@ namespace StaffAppWebService
                 {
                     return "{\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":" + ObjRequest.MobileNo + "}";
                 }
+                image.Dispose();
 
 
                 DataSet myDs = new DataSet();
