@@ -1452,9 +1452,9 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_SendStudentBulkSMS]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableStaffWise]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
-                                                ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
+                                                ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
