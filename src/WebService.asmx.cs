@@ -1075,6 +1075,7 @@ namespace StaffAppWebService
             }
             finally
             {
+                SqlHelper.CloseConnection(DBCon);
             }
         }
 
