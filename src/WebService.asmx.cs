@@ -1556,7 +1556,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_SendStudentBulkSMS]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
 
