@@ -187,6 +187,10 @@ public class StaffAppTests
         var ravis = Call("GetStaffWiseTimeTableByStaffID", Asha, ("StaffID", "2"))["Periods"]!.AsArray();
         Assert.Equal(10, ravis.Count);
         Assert.All(ravis, p => Assert.Equal("Ravi Kumar", Text(p!["staffname"])));
+
+        var header = Call("GetStaffTimeTable", Asha, ("ClassID", "1"));
+        Assert.Equal("Success", Text(header["ResponseMsg"]));
+        Assert.Equal("9876500001", Text(header["ReturnMobileNo"]));
     }
 
     [Fact]
@@ -260,8 +264,8 @@ public class StaffAppTests
     [Fact]
     public void A_database_error_gives_the_Error_JSON()
     {
-        // GetStaffTimeTable calls the bulk SMS procedure with too few values, which the database refuses.
-        AssertError(Call("GetStaffTimeTable", Asha, ("ClassID", "1")));
+        // The month is an integer parameter, so the database refuses a month's name.
+        AssertError(Call("GetStaffAttd", Asha, ("Month", "November"), ("Year", "2026")));
     }
 
     [Fact]
