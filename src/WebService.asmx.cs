@@ -20,7 +20,7 @@ namespace StaffAppWebService
     [System.ComponentModel.ToolboxItem(false)]
     public class MyService : System.Web.Services.WebService
     {
-        private string GetKeyName(string SereverCode)
+        private string GetKeyName(string ServerCode)
         {
 
             string KeyName = "Server1";
@@ -28,15 +28,15 @@ namespace StaffAppWebService
             try
             {
 
-                if (SereverCode.Substring(0, 2).ToUpper() == "AA")
+                if (ServerCode.Substring(0, 2).ToUpper() == "AA")
                 {
                     KeyName = "Server1";
                 }
-                else if (SereverCode.Substring(0, 2).ToUpper() == "BB")
+                else if (ServerCode.Substring(0, 2).ToUpper() == "BB")
                 {
                     KeyName = "Server2";
                 }
-                else if (SereverCode.Substring(0, 2).ToUpper() == "CC")
+                else if (ServerCode.Substring(0, 2).ToUpper() == "CC")
                 {
 
                     KeyName = "Server3";
@@ -395,12 +395,12 @@ namespace StaffAppWebService
             try
             {
                 string ReturnVal = string.Empty;
-                string imageString = Path.GetFileName(ObjRequest.MobileNo + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+                string imageName = Path.GetFileName(ObjRequest.MobileNo + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                 Image image;
 
                 try
                 {
-                    image = Base64ToImage(ObjRequest.base64String, imageString);
+                    image = Base64ToImage(ObjRequest.base64String, imageName);
                 }
                 catch (Exception ex)
                 {
@@ -430,7 +430,7 @@ namespace StaffAppWebService
                 cmd.Parameters.Add("@ImageData", SqlDbType.Image).Value = imageBytes;
 
                 cmd.Parameters.AddWithValue("@StaffImageBase64", ObjRequest.base64String);
-                cmd.Parameters.AddWithValue("@StaffImageName", imageString + ".Jpeg");
+                cmd.Parameters.AddWithValue("@StaffImageName", imageName + ".Jpeg");
 
 
                 SqlDataAdapter oDA = new SqlDataAdapter(cmd);
@@ -1031,7 +1031,7 @@ namespace StaffAppWebService
         }
 
 
-        public string GetStudentDetails_V2_JSON(string FullGRNumber, string MobileNo, string AppVerisonNo, string RegID_PushNotification)
+        public string GetStudentDetails_V2_JSON(string FullGRNumber, string MobileNo, string AppVersionNo, string RegID_PushNotification)
         {
             SqlConnection DBCon = null;
             try
@@ -1053,7 +1053,7 @@ namespace StaffAppWebService
 
                 myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetStudentDetails]", GRNumber, MobileNo, AppVerisonNo);
+                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetStudentDetails]", GRNumber, MobileNo, AppVersionNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
