@@ -71,7 +71,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, "Android");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -122,7 +122,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, "Android");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -224,7 +224,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -318,7 +318,7 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.IMEINo, "Android");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 return ReturnVal;
             }
@@ -354,7 +354,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -439,7 +439,7 @@ namespace StaffAppWebService
 
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -513,7 +513,7 @@ namespace StaffAppWebService
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.IMEINo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -677,7 +677,7 @@ namespace StaffAppWebService
                                                         ObjRequest.PeriodID, ObjRequest.AttDate, CLSID);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -728,7 +728,7 @@ namespace StaffAppWebService
                                                         ObjRequest.Longitude, ObjRequest.AttDate);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -979,7 +979,7 @@ namespace StaffAppWebService
                                                         ObjRequest.RegID_PushNotification);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -1021,7 +1021,7 @@ namespace StaffAppWebService
 
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(MyTable);
+                string ReturnVal = ObjCommon.SerializeToJson(MyTable);
                 return ReturnVal;
             }
             catch (Exception ex)
@@ -1056,7 +1056,7 @@ namespace StaffAppWebService
                 myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetStudentDetails]", GRNumber, MobileNo, AppVersionNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 if (myDs != null)
                 {
@@ -1102,7 +1102,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -1201,7 +1201,7 @@ namespace StaffAppWebService
                                                 ObjRequest.SMSMessage, ObjRequest.SMSDateTime, 7); // Student Portal APPSRNO - 7
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -1458,7 +1458,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -1561,7 +1561,7 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 ReturnVal = ReturnVal.Replace("responsemsg", "ResponseMsg");
                 ReturnVal = ReturnVal.Replace("returnmobileno", "ReturnMobileNo");
@@ -1614,7 +1614,7 @@ namespace StaffAppWebService
                 myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetSchoolAttd]", GRNumber, MobileNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 if (myDs != null)
                 {
@@ -1663,7 +1663,7 @@ namespace StaffAppWebService
                 myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetUserInfo]", GRNumber, MobileNo, IMEINo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 if (myDs != null)
                 {
@@ -1699,7 +1699,7 @@ namespace StaffAppWebService
 
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
                 return ReturnVal;
             }
             catch (Exception ex)
@@ -1736,7 +1736,7 @@ namespace StaffAppWebService
 
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
                 return ReturnVal;
             }
             catch (Exception ex)
@@ -1758,7 +1758,7 @@ namespace StaffAppWebService
                 DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetPackageTypes]");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                string ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
                 return ReturnVal;
             }
             catch (Exception ex)
@@ -1797,7 +1797,7 @@ namespace StaffAppWebService
                 myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_BusApp_GetTransportInfo]", GRNumber, MobileNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
-                ReturnVal = ObjCommon.SearilizeToJSon(myDs.Tables[0]);
+                ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
 
                 if (myDs != null)
                 {

@@ -9,7 +9,7 @@ namespace AppHelper
     /// </summary>
     public class CommonFunctions
     {
-        public string SearilizeToJSon(DataTable table)
+        public string SerializeToJson(DataTable table)
         {
             JArray rows = new JArray();
             foreach (DataRow row in table.Rows)
