@@ -66,7 +66,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_Registration_SendOTP]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_Registration_SendOTP]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, "Android");
 
@@ -117,7 +117,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_Registration_SendOTP]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_Registration_SendOTP]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, "Android");
 
@@ -171,7 +171,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_Registration_VerifyOTP_ForMenu]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_Registration_VerifyOTP_ForMenu]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, "Android", ObjRequest.OTP);
 
@@ -219,7 +219,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_DoLogin_ForMenu]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_DoLogin_ForMenu]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -266,7 +266,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_DoLogin_ForMenu]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_DoLogin_ForMenu]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -314,7 +314,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetMenuSchoolWise]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetMenuSchoolWise]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.IMEINo, "Android");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
@@ -349,7 +349,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetStaffDetail]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetStaffDetail]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -509,7 +509,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetPassword]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetPassword]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.IMEINo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
@@ -559,7 +559,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetClassDiv]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetClassDiv]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -611,10 +611,10 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetStudentbyCLSID]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetStudentbyCLSID]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID,
-                                                        ObjRequest.PeriodID != null ? ((SqlString)ObjRequest.PeriodID) : SqlString.Null);
+                                                        ObjRequest.PeriodID != null ? ObjRequest.PeriodID : SqlString.Null);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
 
@@ -671,7 +671,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_MarkStudentAttd]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_MarkStudentAttd]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.StudentIDsWithAttStatus,
                                                         ObjRequest.PeriodID, ObjRequest.AttDate, CLSID);
@@ -722,7 +722,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_MarkStaffAttd]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_MarkStaffAttd]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.Latitude,
                                                         ObjRequest.Longitude, ObjRequest.AttDate);
@@ -772,7 +772,7 @@ namespace StaffAppWebService
                 string ReturnVal = string.Empty;
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableStaffWise]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableStaffWise]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -821,7 +821,7 @@ namespace StaffAppWebService
                 string ReturnVal = string.Empty;
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableStaffWiseByStaffID]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableStaffWiseByStaffID]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.StaffID);
 
@@ -871,7 +871,7 @@ namespace StaffAppWebService
                 string ReturnVal = string.Empty;
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetStaff]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetStaff]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -923,7 +923,7 @@ namespace StaffAppWebService
                 string ReturnVal = string.Empty;
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
 
@@ -974,7 +974,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_ChangeDevice]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_ChangeDevice]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification);
 
@@ -1053,7 +1053,7 @@ namespace StaffAppWebService
 
                 myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetStudentDetails]", GRNumber, MobileNo, AppVersionNo);
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_GetStudentDetails]", GRNumber, MobileNo, AppVersionNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
@@ -1097,7 +1097,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetPortalDetail]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetPortalDetail]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -1146,7 +1146,7 @@ namespace StaffAppWebService
 
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetFAQ]", ObjRequest.MobileNo);
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetFAQ]", ObjRequest.MobileNo);
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -1195,7 +1195,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_SendStudentBulkSMS]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_SendStudentBulkSMS]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassIDs,
                                                 ObjRequest.SMSMessage, ObjRequest.SMSDateTime, 7); // Student Portal APPSRNO - 7
@@ -1245,7 +1245,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetBulkSMSSummary]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetBulkSMSSummary]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -1296,7 +1296,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetBulkSMSReport]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetBulkSMSReport]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.SMSSummaryID);
 
@@ -1347,7 +1347,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_StudentAttdRPT]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_StudentAttdRPT]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.PeriodID,
                                                 ObjRequest.AttDate, ObjRequest.ClassID);
@@ -1399,7 +1399,7 @@ namespace StaffAppWebService
                 string ReturnVal = string.Empty;
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetStaffAttd]",
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetStaffAttd]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.Month,
                                                         ObjRequest.Year);
@@ -1453,7 +1453,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableStaffWise]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableStaffWise]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
@@ -1504,7 +1504,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetPeriodDetail]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetPeriodDetail]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID,
                                                 ObjRequest.DayName);
@@ -1556,7 +1556,7 @@ namespace StaffAppWebService
                 DataSet myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(ObjRequest.SchoolCode));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
 
@@ -1611,7 +1611,7 @@ namespace StaffAppWebService
 
                 myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetSchoolAttd]", GRNumber, MobileNo);
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_GetSchoolAttd]", GRNumber, MobileNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
@@ -1660,7 +1660,7 @@ namespace StaffAppWebService
                 myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetUserInfo]", GRNumber, MobileNo, IMEINo);
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_GetUserInfo]", GRNumber, MobileNo, IMEINo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
@@ -1694,7 +1694,7 @@ namespace StaffAppWebService
             {
                 DBCon = SqlHelper.OpenConnection(GetKeyName(GRNumber));
 
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_UpdatePaymentStatus]", GRNumber, MobileNo, IMEINo,
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_UpdatePaymentStatus]", GRNumber, MobileNo, IMEINo,
                                                         PackageType, Amount);
 
 
@@ -1731,7 +1731,7 @@ namespace StaffAppWebService
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
 
                 DataSet myDs = new DataSet();
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_UpdateDeliveryReport]", GRNumber, MobileNo, IMEINo, RegID_PushNotification,
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_UpdateDeliveryReport]", GRNumber, MobileNo, IMEINo, RegID_PushNotification,
                                                 SMSID, ReceiveDateTime);
 
 
@@ -1755,7 +1755,7 @@ namespace StaffAppWebService
             try
             {
                 DBCon = SqlHelper.OpenConnection("Server1");
-                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[USP_BusApp_GetPackageTypes]");
+                DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[USP_BusApp_GetPackageTypes]");
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 string ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
@@ -1794,7 +1794,7 @@ namespace StaffAppWebService
                 myDs = new DataSet();
                 DBCon = SqlHelper.OpenConnection(GetKeyName(FullGRNumber));
 
-                myDs = SqlHelper.ExecuteDataset(DBCon, (SqlTransaction)null, "[dbo].[usp_BusApp_GetTransportInfo]", GRNumber, MobileNo);
+                myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_BusApp_GetTransportInfo]", GRNumber, MobileNo);
 
                 CommonFunctions ObjCommon = new CommonFunctions();
                 ReturnVal = ObjCommon.SerializeToJson(myDs.Tables[0]);
