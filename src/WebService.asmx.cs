@@ -270,7 +270,6 @@ namespace StaffAppWebService
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
-                ReturnVal = "";
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -563,8 +562,6 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
-                CommonFunctions ObjCommon = new CommonFunctions();
-
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -615,8 +612,6 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID,
                                                         ObjRequest.PeriodID != null ? ObjRequest.PeriodID : SqlString.Null);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -776,7 +771,6 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
-                CommonFunctions ObjCommon = new CommonFunctions();
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -825,8 +819,6 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.StaffID);
 
-                CommonFunctions ObjCommon = new CommonFunctions();
-
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -874,8 +866,6 @@ namespace StaffAppWebService
                 DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetStaff]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -926,8 +916,6 @@ namespace StaffAppWebService
                 DataSet myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetTimeTableClassWise]",
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -1249,8 +1237,6 @@ namespace StaffAppWebService
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion);
 
-                CommonFunctions ObjCommon = new CommonFunctions();
-
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -1299,8 +1285,6 @@ namespace StaffAppWebService
                 myDs = SqlHelper.ExecuteDataset(DBCon, null, "[dbo].[usp_StaffApp_GetBulkSMSReport]",
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.SMSSummaryID);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -1352,8 +1336,6 @@ namespace StaffAppWebService
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.PeriodID,
                                                 ObjRequest.AttDate, ObjRequest.ClassID);
 
-                CommonFunctions ObjCommon = new CommonFunctions();
-
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
                 Settings.Formatting = Formatting.Indented;
@@ -1403,8 +1385,6 @@ namespace StaffAppWebService
                                                         ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                         ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.Month,
                                                         ObjRequest.Year);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
@@ -1508,8 +1488,6 @@ namespace StaffAppWebService
                                                 ObjRequest.SchoolCode, ObjRequest.MobileNo, ObjRequest.Password, ObjRequest.IMEINo,
                                                 ObjRequest.RegID_PushNotification, ObjRequest.AppVersion, ObjRequest.ClassID,
                                                 ObjRequest.DayName);
-
-                CommonFunctions ObjCommon = new CommonFunctions();
 
                 var Settings = new JsonSerializerSettings();
                 Settings.Converters.Add(new CustomDataSetConverter());
